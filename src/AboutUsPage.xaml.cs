@@ -1,13 +1,41 @@
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Plugin.Connectivity;
+using Plugin.LatestVersion;
 
 namespace MiviVio
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AboutUsPage : ContentPage
     {
+        /// <summary>
+        /// The version label is filled only when the device reports a connection; offline, an alert
+        /// is shown and the label keeps its XAML text.
+        /// </summary>
         public AboutUsPage()
         {
             InitializeComponent();
+            // This runs after the constructor returns, so DisplayAlert is called once the page
+            // exists rather than during construction.
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                if (CrossConnectivity.Current.IsConnected)
+                {
+                    try
+                    {
+                        ApplicationVersion.Text = "Application Version : " + DependencyService.Get<ILatestVersion>().LocalVersion;
+                    }
+                    catch (Exception ex)
+                    {
+                        await DisplayAlert("Debate Archive", ex.Message, "OK");
+                    }
+                }
+                else
+                {
+                    await DisplayAlert("Debate Archive", "It seems that you are offline. Please check your internet connection", "OK");
+                }
+            });
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace MiviVio
                     {
                         Main_View.IsEnabled = false;
                         Loading_activity.IsVisible = true;
-                        await ServiceGetRequest("https://debates.example/rsd/rest/debatedatelist");
+                        await ServiceGetRequest(App.DebatesAddress + "rsd/rest/debatedatelist");
                         await refreshdata(ItemJson, "Dates");
                         listdata = debateDateDatabase.Get_DebateDate("SELECT *,'('||totalcount||')'totalcount FROM DebateDate where debatedate != '' AND debatedate NOTNULL order by strftime('%Y',debatedate) DESC,strftime('%m',debatedate) DESC,strftime('%d',debatedate) DESC");
                         DetailedList.ItemsSource = listdata;
@@ -131,7 +131,7 @@ namespace MiviVio
             {
                 Main_View.IsEnabled = false;
                 Loading_activity.IsVisible = true;
-                await ServiceGetRequest("https://debates.example/rsd/rest/debatedatelist/search?debatedate=" + currentRecord.debatedate + "&start=0&size=25000");
+                await ServiceGetRequest(App.DebatesAddress + "rsd/rest/debatedatelist/search?debatedate=" + currentRecord.debatedate + "&start=0&size=25000");
                 await refreshdata(ItemJson, "dated");
                 Loading_activity.IsVisible = false;
                 Main_View.IsEnabled = true;
@@ -145,11 +145,10 @@ namespace MiviVio
             {
                 Loading_activity.IsVisible = true;
 
-                // Both passes request the same start=0 page, and each refreshdata clears the table
-                // first, so only the last response is kept.
+                // Two pages, start 0 and start 25000, each up to 25000 rows, kept together.
                 for (int i = 0; i <= 1; i++)
                 {
-                    await ServiceGetRequest("https://debates.example/rsd/rest/debatedatelist/search?debatedate=" + currentRecord.debatedate + "&start=0&size=25000");
+                    await ServiceGetRequest(App.DebatesAddress + "rsd/rest/debatedatelist/search?debatedate=" + currentRecord.debatedate + "&start=" + i * 25000 + "&size=25000");
                     await refreshdata(ItemJson, "dated");
                 }
                 
@@ -248,13 +247,12 @@ namespace MiviVio
                 }
                 else
                 {
-                    searchResultDatabase.Delete_SearchResult();
-
                     // One SearchResult instance is reused for every row, so each Add_SearchResult
                     // call receives the same object with its fields overwritten.
                     SearchResult item = new SearchResult();
                     foreach (JToken itemList in ItemsDetails)
                     {
+                        item.debate = itemList["debate"].ToString().Trim();
                         item.debatedate = itemList["debatedate"].ToString().Trim();
                         item.debatetitle = itemList["debatetitle"].ToString().Trim();
                         item.debatetitlesubject = itemList["debatetitlesubject"].ToString().Trim();

@@ -3,6 +3,21 @@ using System.Linq;
 
 namespace MiviVio
 {
+    public class DebateSession
+    {
+        public string sessionnumber { get; set; }
+        public string totalcount { get; set; }
+        public string CustomField1 { get; set; }
+    }
+
+    /// <summary>
+    /// A sitting that DebatesPage offers for its date entry: a DebateSession row kept in its own table.
+    /// </summary>
+    public class DebateDates : DebateSession
+    {
+        public string Date { get; set; }
+    }
+
     public class DebateSessionDatabase
     {
         private SQLite.SQLiteConnection conn;
@@ -13,6 +28,7 @@ namespace MiviVio
             // DebateSession rows and only adds a missing table or columns.
             conn = Xamarin.Forms.DependencyService.Get<ISQLite>().GetConnection();
             conn.CreateTable<DebateSession>();
+            conn.CreateTable<DebateDates>();
         }
 
         public IEnumerable<DebateSession> Get_DebateSession(string Querryhere)

@@ -43,7 +43,7 @@ namespace MiviVio
                     if (CrossConnectivity.Current.IsConnected)
                     {
                         Loading_activity.IsVisible = true;
-                        await this.ServiceGetRequest("https://debates.example/rest/debatelist/");
+                        await this.ServiceGetRequest(App.DebatesAddress + "rest/debatelist/");
                         await this.refreshdata(this.ItemJson, "DebateList");
                         DetailedList.ItemsSource = debatelistDatabase.Get_Debatelist("select * from debatelist where debate != '' AND debate NOTNULL order by debate");
                         Loading_activity.IsVisible = false;
@@ -133,7 +133,7 @@ namespace MiviVio
                 Loading_activity.IsVisible = true;
                 Debatelist debate = e.Item as Debatelist;
                 // Requests at most 5000 debates, starting from record 0.
-                await this.ServiceGetRequest("https://debates.example/rest/debatelist/search?debatetype=" + HttpUtility.UrlEncode(debate.debate) + "&start=0&size=5000");
+                await this.ServiceGetRequest(App.DebatesAddress + "rest/debatelist/search?debatetype=" + HttpUtility.UrlEncode(debate.debate) + "&start=0&size=5000");
                 await this.refreshdata(ItemJson, "DebateSearchdata");
                 Loading_activity.IsVisible = false;
                 await Navigation.PushAsync(new DebatesListPage("Debate : " + debate.debate));
@@ -195,6 +195,7 @@ namespace MiviVio
                     foreach (var item in JOB)
                     {
                         debatelist.debate = item["debate"].ToString().Trim();
+                        debatelist.CustomField1 = debatelist.debate;
                         debatelistDatabase.Add_Debatelist(debatelist);
                     }
                 }

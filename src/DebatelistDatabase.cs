@@ -3,6 +3,13 @@ using System.Linq;
 
 namespace MiviVio
 {
+    public class Debatelist
+    {
+        public string debate { get; set; }
+        public string totalCount { get; set; }
+        public string CustomField1 { get; set; }
+    }
+
     public class DebatelistDatabase
     {
         private SQLite.SQLiteConnection conn;

@@ -1,5 +1,6 @@
 using Plugin.Connectivity;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -39,6 +40,74 @@ namespace MiviVio
             {
                 PaggingStack.IsVisible = false;
             }
+            CardHeading.Text = MemberName;
+
+
+            // The constructor only reads rows that the search page stored before navigating here;
+            // it never calls the web service itself.
+            databaseSearchResult = new SearchResultDatabase();
+
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                List<SearchResult> searchResults, Prayers;
+
+                if (CrossConnectivity.Current.IsConnected)
+                {
+                    AllCardsList.IsVisible = false;
+                    ALLDebateWise.IsVisible = false;
+                    UsingCards.Text = "Detailed View";
+                    try
+                    {
+                        // Rows that are not prayers are listed newest first. Prayers are split out
+                        // below, so the two lists never share a row.
+                        searchResults = new List<SearchResult>(databaseSearchResult.Get_SearchResult("select * from SearchResult where debatetype <>'Prayer' order by debatedate desc"));
+                        if (searchResults.Count == 0)
+                        {
+                            Debatelist.IsVisible = false;
+                            NoDataStack.IsVisible = true;
+                        }
+                        else
+                        {
+                            // The list is hidden before its source is swapped and shown again
+                            // afterwards, so the new items appear in one step.
+                            Debatelist.IsVisible = false;
+                            Debatelist.ItemsSource = searchResults;
+                            NoDataStack.IsVisible = false;
+                            Debatelist.IsVisible = true;
+                        }
+
+
+                        // Prayers are counted and bound here but left hidden; only the expander
+                        // header with the count is shown at first.
+                        Prayers = new List<SearchResult>(databaseSearchResult.Get_SearchResult("select * from SearchResult where debatetype ='Prayer' order by debatedate desc"));
+
+                        if(Prayers.Count>0)
+                        {
+                            Expander.IsVisible = true;
+                            PrayerCountLabel.Text = "This Search Contains " + Prayers.Count.ToString() + " Prayers";
+                            NoPrayerListView.IsVisible = false;
+                            PrayerListView.IsVisible = false;
+                            PrayerListView.ItemsSource = Prayers;
+                        }
+                        else
+                        {
+                            Expander.IsVisible = false;
+                        }
+
+
+                    }
+                    catch (Exception ex)
+                    {
+                         // This call is not awaited, so the alert is started and the constructor
+                         // moves on without waiting for it.
+                         DisplayAlert("Debate Archive", ex.Message, "OK");
+                    }
+                }
+                else
+                {
+                     DisplayAlert("Debate Archive", "It seems that you are offline. Please check your internet connection", "OK");
+                }
+            });
         }
 
         private void PreviousRecordSetBtn(object sender, EventArgs e)
@@ -76,7 +145,7 @@ namespace MiviVio
                 // The search term is whatever follows the first colon in the page title. For
                 // "Debate : Budget", s is " Budget" and it is trimmed before URL encoding.
                 var s = member.Substring(member.IndexOf(':') + 1);
-                await ServiceGetRequest(string.Format("https://debates.example/api/rest/debatelist/search?debatetype={0}&start={1}&size=5000", HttpUtility.UrlEncode(s.Trim()), From));
+                await ServiceGetRequest(string.Format(App.DebatesAddress + "api/rest/debatelist/search?debatetype={0}&start={1}&size=5000", HttpUtility.UrlEncode(s.Trim()), From));
 
                 // ItemJson is set only when the request succeeds. After an error or while offline
                 // it keeps its earlier value, or stays null, and refreshdata works on that.
@@ -248,7 +317,7 @@ namespace MiviVio
             {
                 // The PDF is opened through the online document viewer with the download URL
                 // embedded. The raw download URL is passed as the second argument.
-                await Navigation.PushAsync(new WebViewPage("https://docs.google.com/viewer?url=https://debates.example/api/rest/bitstream/download?resource_id=" + resource_id + "&embedded=true", "https://debates.example/api/rest/bitstream/download?resource_id=" + resource_id));
+                await Navigation.PushAsync(new WebViewPage("https://docs.google.com/viewer?url=" + App.DebatesAddress + "api/rest/bitstream/download?resource_id=" + resource_id + "&embedded=true", App.DebatesAddress + "api/rest/bitstream/download?resource_id=" + resource_id));
             }
             else
             {

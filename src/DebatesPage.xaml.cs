@@ -26,7 +26,7 @@ namespace MiviVio
         private DebatelistDatabase debateTypeDatabase;
         private SessionListDatabase sessionListDatabase;
         private DebateSessionDatabase datesListDatabase;
-        private DebateDataList dataListDatabase;
+        private SearchResultDatabase dataListDatabase;
         private MemberNameDatabase memberNameDatabase;
         private TitleSubjectDatabase titleSubjectDatabase;
 
@@ -43,7 +43,7 @@ namespace MiviVio
             debateTypeDatabase = new DebatelistDatabase();
             sessionListDatabase = new SessionListDatabase();
             datesListDatabase = new DebateSessionDatabase();
-            dataListDatabase = new DebateDataList();
+            dataListDatabase = new SearchResultDatabase();
             memberNameDatabase = new MemberNameDatabase();
             titleSubjectDatabase = new TitleSubjectDatabase();
             //Session Entry
@@ -51,9 +51,10 @@ namespace MiviVio
             {
                 
 
-                // Focusing an entry resets lastselecteditem to empty. No code on this page sets it
-                // to anything else, so SearchBtn's empty check decides every search here.
-                lastselecteditem = "";
+                // Focusing an entry tags it, so OnItemTapped knows which entry a suggestion fills and
+                // SearchBtn knows an entry was touched.
+                lastselecteditem = "Session";
+                DetailedList.IsVisible = true;
                 if (string.IsNullOrEmpty(SessionListEntry.Text))
                 {
                     // An empty entry shows the full cached list as suggestions. Typing changes the
@@ -67,7 +68,8 @@ namespace MiviVio
             DebateListEntry.Focused += (sender, e) =>
             {
                
-                lastselecteditem = "";
+                lastselecteditem = "DebateType";
+                DetailedList.IsVisible = true;
                 if (string.IsNullOrEmpty(DebateListEntry.Text))
                 {
                     var debatelist = debateTypeDatabase.Get_Debatelist("select CustomField1 from DebateList order by Debate");
@@ -80,7 +82,8 @@ namespace MiviVio
             SortByEntry.Focused += (sender, e) =>
             {
                 
-                lastselecteditem = "";
+                lastselecteditem = "SortBy";
+                DetailedList.IsVisible = true;
                 if (string.IsNullOrEmpty(SortByEntry.Text))
                 {
                     // The SessionList rows hold the sort options, stored by refreshdata from the
@@ -95,7 +98,8 @@ namespace MiviVio
             {
 
 
-                lastselecteditem = "";
+                lastselecteditem = "DebateDates";
+                DetailedList.IsVisible = true;
                 if (string.IsNullOrEmpty(DateEntry.Text))
                 {
                     var datesList = datesListDatabase.Get_DebateSession("select CustomField1 from Debatedates order by Date desc");
@@ -118,30 +122,30 @@ namespace MiviVio
                     {
                         // ServiceGetRequest stores the body in ItemJson instead of returning it,
                         // so refreshdata must follow straight after, before any other request.
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/memberlist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/memberlist/");
                         await refreshdata(ItemJson, "memberlist");
                     }
                     if (!debateTypeDatabase.Get_Debatelist("select * from debatelist").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/debatelist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/debatelist/");
                         await refreshdata(ItemJson, "typelist");
 
                     }
                     if (!sessionListDatabase.Get_SessionList("select * from SessionList").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/sortlist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/sortlist/");
                         await refreshdata(ItemJson, "sortlist");
 
                     }
                     if (!datesListDatabase.Get_DebateSession("select * from DebateDates").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/datelist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/datelist/");
                         await refreshdata(ItemJson, "datelist");
 
                     }
                     if (!titleSubjectDatabase.Get_TitleSubject("select * from TitleSubject").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/titlesubjectlist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/titlesubjectlist/");
                         await refreshdata(ItemJson, "titlesubject");
 
                     }
@@ -220,7 +224,7 @@ namespace MiviVio
                     {
                         // A tapped item that is not the expected model makes the as-cast null, and
                         // the next line then throws inside an event handler.
-                        DebateSession speach = e.Item as DebateSession;
+                        Debatelist speach = e.Item as Debatelist;
                         SessionListEntry.Text = speach.CustomField1;
                         DetailedList.IsVisible = false;
                         break;
@@ -288,10 +292,10 @@ namespace MiviVio
                         Loading_activity.IsVisible = true;
                         // Result rows are cleared before the request, and refreshdata clears them
                         // again before inserting.
-                        var opera = dataListDatabase.Delete_DebateDataList();
+                        var opera = dataListDatabase.Delete_SearchResult();
                         // Each part starts with &, and only the first one after ? is replaced.
                         // With every filter empty the URL ends in a bare ?.
-                        string baseAddress = "https://debate-archive.example/api/rest/searchresult/?" + sessionurl + typeurl + dateurl;
+                        string baseAddress = App.ArchiveAddress + "api/rest/searchresult/?" + sessionurl + typeurl + dateurl;
                         baseAddress = baseAddress.Replace("?&", "?");
                         // If the request fails, ItemJson keeps the body of the previous call.
                         // refreshdata then parses that old JSON as search results.
@@ -399,6 +403,7 @@ namespace MiviVio
                     {
                         debateModel.debate = token["debate"].ToString().Trim();
                         debateModel.totalCount = token["totalCount"].ToString().Trim();
+                        debateModel.CustomField1 = debateModel.debate;
                         debateTypeDatabase.Add_Debatelist(debateModel);
                     }
 
@@ -416,12 +421,13 @@ namespace MiviVio
                 }
                 else if (methodname == "datelist")
                 {
-                    datesListDatabase.Delete_DebateSession();
-                    DebateSession DebateSessionModel = new DebateSession();
+                    datesListDatabase.CustomQuerry("delete from DebateDates");
+                    DebateDates DebateSessionModel = new DebateDates();
                     foreach (JToken token in jArray)
                     {
                         DebateSessionModel.sessionnumber = token["sessionnumber"].ToString().Trim();
                         DebateSessionModel.totalcount = token["totalcount"].ToString().Trim();
+                        DebateSessionModel.CustomField1 = DebateSessionModel.Date = token["debatedate"].ToString().Trim();
                         datesListDatabase.Add_DebateSession(DebateSessionModel);
                     }
 
@@ -440,10 +446,11 @@ namespace MiviVio
                 }
                 else if (methodname == "Search")
                 {
-                    dataListDatabase.Delete_DebateDataList();
-                    DebateDataList DebateListModel = new DebateDataList();
+                    dataListDatabase.Delete_SearchResult();
+                    SearchResult DebateListModel = new SearchResult();
                     foreach (JToken token in jArray)
                     {
+                        DebateListModel.debate = token["debate"].ToString().Trim();
                         DebateListModel.debatedate = token["debatedate"].ToString().Trim();
                         DebateListModel.debatetitle = token["debatetitle"].ToString().Trim();
                         DebateListModel.debatetitlesubject = token["debatetitlesubject"].ToString().Trim();
@@ -472,7 +479,7 @@ namespace MiviVio
                         {
                             DebateListModel.resource_id = " ";
                         }
-                        dataListDatabase.Add_DebateDataList(DebateListModel);
+                        dataListDatabase.Add_SearchResult(DebateListModel);
                     }
                 }
 

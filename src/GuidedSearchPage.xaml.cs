@@ -133,24 +133,24 @@ namespace MiviVio
                     // next time this page opens.
                     if (!memberNameDatabase.Get_MemberName("select * from membername").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/memberlist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/memberlist/");
                         await refreshdata(ItemJson, "memberlist");
                     }
                     if (!debatelistDatabase.Get_Debatelist("select * from debatelist").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/debatelist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/debatelist/");
                         await refreshdata(ItemJson, "typelist");
 
                     }
                     if (!debateSessionDatabase.Get_DebateSession("select * from DebateSession").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/sessionlist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/sessionlist/");
                         await refreshdata(ItemJson, "sessionlist");
 
                     }
                     if (!titleSubjectDatabase.Get_TitleSubject("select * from TitleSubject").Any())
                     {
-                        await ServiceGetRequest("https://debate-archive.example/api/rest/titlesubjectlist/");
+                        await ServiceGetRequest(App.ArchiveAddress + "api/rest/titlesubjectlist/");
                         await refreshdata(ItemJson, "titlesubject");
 
                     }
@@ -331,7 +331,7 @@ namespace MiviVio
                             Main_View.IsEnabled = false;
                             Loading_activity.IsVisible = true;
                             searchResultDatabase.Delete_SearchResult();
-                            string baseAddress = "https://debate-archive.example/api/rest/advance/search?" + sessionurl + typeurl + nameurl + subjecturl;
+                            string baseAddress = App.ArchiveAddress + "api/rest/advance/search?" + sessionurl + typeurl + nameurl + subjecturl;
                             // Only the first ?& is fixed, which is enough because every part
                             // starts with exactly one &.
                             baseAddress = baseAddress.Replace("?&", "?");
@@ -351,7 +351,7 @@ namespace MiviVio
                             Main_View.IsEnabled = false;
                             Loading_activity.IsVisible = true;
                             searchResultDatabase.Delete_SearchResult();
-                            string baseAddress = "https://debate-archive.example/api/rest/advance/search?" + sessionurl + typeurl + nameurl + subjecturl;
+                            string baseAddress = App.ArchiveAddress + "api/rest/advance/search?" + sessionurl + typeurl + nameurl + subjecturl;
                             baseAddress = baseAddress.Replace("?&", "?");
                             await ServiceGetRequest(baseAddress);
                             await refreshdata(ItemJson, "memberwisedata");
@@ -506,6 +506,7 @@ namespace MiviVio
                     {
                         debateModel.debate = token["debate"].ToString().Trim();
                         debateModel.totalCount = token["totalCount"].ToString().Trim();
+                        debateModel.CustomField1 = debateModel.debate;
                         debatelistDatabase.Add_Debatelist(debateModel);
                     }
 
@@ -543,6 +544,7 @@ namespace MiviVio
                     SearchResult DebateListModel = new SearchResult();
                     foreach (JToken token in jArray)
                     {
+                        DebateListModel.debate = token["debate"].ToString().Trim();
                         DebateListModel.debatedate = token["debatedate"].ToString().Trim();
                         DebateListModel.debatetitle = token["debatetitle"].ToString().Trim();
                         DebateListModel.debatetitlesubject = token["debatetitlesubject"].ToString().Trim();

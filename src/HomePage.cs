@@ -98,6 +98,16 @@ namespace MiviVio
 		}
 
 		/// <summary>
+		/// Debates the button.
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void DebatesBtn(object sender, EventArgs e)
+		{
+			this.Navigation.PushAsync(new DebatesPage());
+		}
+
+		/// <summary>
 		/// Website Btn
 		/// </summary>
 		/// <param name="sender"></param>

@@ -48,7 +48,7 @@ namespace MiviVio
                     {
                         Main_View.IsEnabled = false;
                         Loading_activity.IsVisible = true;
-                        await ServiceGetRequest("https://debates.example/api/rest/memberlist/");
+                        await ServiceGetRequest(App.DebatesAddress + "api/rest/memberlist/");
                         await this.refreshdata(ItemJson, "memberlist");
                         listdata = memberNameDatabase.Get_MemberName("select membername,'('||totalcount||')'totalcount from MemberName where membername != '' AND membername NOTNULL");
                         DetailedList.ItemsSource = listdata;
@@ -200,7 +200,7 @@ namespace MiviVio
                 {
                     Main_View.IsEnabled = false;
                     Loading_activity.IsVisible = true;
-                    await ServiceGetRequest("https://debates.example/api/rest/memberlist/search?membername="+member.membername+"&start=0&size=25000");
+                    await ServiceGetRequest(App.DebatesAddress + "api/rest/memberlist/search?membername="+member.membername+"&start=0&size=25000");
                     await this.refreshdata(ItemJson, "memberwisedata");
                     Loading_activity.IsVisible = false;
                     Main_View.IsEnabled = true;
@@ -215,9 +215,7 @@ namespace MiviVio
                     for (int i = 0; i <= 1; i++)
                     {
                         int start = i * 25000;
-                        await ServiceGetRequest($"https://debates.example/api/rest/memberlist/search?membername={member.membername}&start={start}&size=25000");
-                        // Each pass through refreshdata clears SearchResult before inserting, so
-                        // only the rows from the last page fetched are kept.
+                        await ServiceGetRequest(App.DebatesAddress + $"api/rest/memberlist/search?membername={member.membername}&start={start}&size=25000");
                         await refreshdata(ItemJson, "memberwisedata");
                     }
                     Loading_activity.IsVisible = false;
@@ -295,12 +293,10 @@ namespace MiviVio
                 }
                 else if (methodname == "memberwisedata")
                 {
-                    // The table is emptied before every batch, so results from an earlier member
-                    // or page never mix with these.
-                    searchResultDatabase.Delete_SearchResult();
                     SearchResult searchResult = new SearchResult();
                     foreach (JToken token in json)
                     {
+                        searchResult.debate = token["debate"].ToString().Trim();
                         searchResult.debatedate = token["debatedate"].ToString().Trim();
                         searchResult.debatetitle = token["debatetitle"].ToString().Trim();
                         searchResult.debatetitlesubject = token["debatetitlesubject"].ToString().Trim();

@@ -8,6 +8,8 @@ namespace MiviVio
         [PrimaryKey, AutoIncrement]
         public int ID { get; set; }
         public string debate { get; set; }
+        // The results page splits the results on this name for the type.
+        public string debatetype { get { return debate; } set { debate = value; } }
         public string debatedate { get; set; }
         public string debatetitle { get; set; }
         public string debatetitlesubject { get; set; }

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MiviVio
 {
-    [XamlFilePath("SessionNumberPage.xaml")]
     public partial class SessionNumberPage : ContentPage
     {
         private string TotalCount;
@@ -41,7 +40,7 @@ namespace MiviVio
                     {
                         Main_View.IsEnabled = false;
                         Loading_activity.IsVisible = true;
-                        await ServiceGetRequest("https://debates.example/api/rest/sessionlist/");
+                        await ServiceGetRequest(App.DebatesAddress + "api/rest/sessionlist/");
                         // ItemJson holds whatever the last successful request returned, so if this
                         // request fails, refreshdata parses the previous body or null, and its
                         // catch shows the retry alert.
@@ -124,7 +123,7 @@ namespace MiviVio
                     Loading_activity.IsVisible = true;
                     // The service expects a three-digit session number, so "7" is sent as "007"; a
                     // single page of up to 25000 rows covers counts under 25000.
-                    await ServiceGetRequest("https://debates.example/api/rest/sessionlist/search?sessionno=" + currentRecord.sessionnumber.PadLeft(3, '0') + "&start=0&size=25000");
+                    await ServiceGetRequest(App.DebatesAddress + "api/rest/sessionlist/search?sessionno=" + currentRecord.sessionnumber.PadLeft(3, '0') + "&start=0&size=25000");
                     await refreshdata(ItemJson, "sessionNumber");
                     Loading_activity.IsVisible = false;
                     Main_View.IsEnabled = true;
@@ -139,7 +138,7 @@ namespace MiviVio
                         // Two pages are fetched with offsets 0 and 25000, each of size 25000,
                         // which covers any count under 50000.
                         int index = Loopcount * 25000;
-                        await ServiceGetRequest(string.Format("https://debates.example/api/rest/sessionlist/search?sessionno={0}&start={1}&size=25000", currentRecord.sessionnumber.PadLeft(3, '0'), index));
+                        await ServiceGetRequest(string.Format(App.DebatesAddress + "api/rest/sessionlist/search?sessionno={0}&start={1}&size=25000", currentRecord.sessionnumber.PadLeft(3, '0'), index));
                         await refreshdata(ItemJson, "sessionNumber");
                     }
                     Loading_activity.IsVisible = false;
@@ -226,6 +225,7 @@ namespace MiviVio
                     SearchResult records = new SearchResult();
                     foreach (var item in jsonvalue)
                     {
+                        records.debate = (item["debate"]).ToString().Trim();
                         records.debatedate = (item["debatedate"]).ToString().Trim();
                         records.debatetitle = (item["debatetitle"]).ToString().Trim();
                         records.debatetitlesubject = (item["debatetitlesubject"]).ToString().Trim();

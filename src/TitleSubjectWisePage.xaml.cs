@@ -40,7 +40,7 @@ namespace MiviVio
                         // into the same tables.
                         Main_View.IsEnabled = false;
                         Loading_activity.IsVisible = true;
-                        await ServiceGetRequest("https://debates.example/rest/titlesubjectlist/");
+                        await ServiceGetRequest(App.DebatesAddress + "rest/titlesubjectlist/");
                         // ItemJson is a field set by ServiceGetRequest; if that request failed it
                         // still holds the previous response, or null on first use.
                         await refreshdata(ItemJson, "TitleSubjectList");
@@ -211,7 +211,7 @@ namespace MiviVio
                 {
                     Main_View.IsEnabled = false;
                     Loading_activity.IsVisible = true;
-                    await ServiceGetRequest("https://debates.example/rest/titlesubjectlist/search?titlesubject=" + item.debatetitlesubject + "&start=0&size=25000");
+                    await ServiceGetRequest(App.DebatesAddress + "rest/titlesubjectlist/search?titlesubject=" + item.debatetitlesubject + "&start=0&size=25000");
                     await refreshdata(ItemJson, "debatetitlesubjectResult");
                     Loading_activity.IsVisible = false;
                     Main_View.IsEnabled = true;
@@ -226,7 +226,7 @@ namespace MiviVio
                     for (int i = 0; i <= 1; i++)
                     {
                         var start = i * 25000;
-                        await ServiceGetRequest(string.Format("https://debates.example/rest/titlesubjectlist/search?titlesubject={0}&start={1}&size=25000", item.debatetitlesubject, start));
+                        await ServiceGetRequest(string.Format(App.DebatesAddress + "rest/titlesubjectlist/search?titlesubject={0}&start={1}&size=25000", item.debatetitlesubject, start));
                         await refreshdata(ItemJson, "debatetitlesubjectResult");
                     }
                     Loading_activity.IsVisible = false;
@@ -302,6 +302,7 @@ namespace MiviVio
                     SearchResult searchResult = new SearchResult();
                     foreach (var item in permissionJsonList)
                     {
+                        searchResult.debate = item["debate"].ToString().Trim();
                         searchResult.debatedate = item["debatedate"].ToString().Trim();
 
                         searchResult.debatetitle = item["debatetitle"].ToString().Trim();

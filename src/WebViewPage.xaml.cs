@@ -3,9 +3,11 @@ using System.Net.Http;
 using Xamarin.Forms;
 using System.Net;
 using System.IO;
+using Xamarin.Forms.Xaml;
 
 namespace MiviVio
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WebViewPage : ContentPage
     {
         string baseurl;//this is for openBrowser
