@@ -65,21 +65,15 @@ namespace Phone
                 var words = line.Trim().Split(' ', 2);
                 var rest = words.Length > 1 ? words[1].Trim() : "";
                 var typed = rest.Split(' ', 2);
-                var named = Named(typed[0]);
-                if ((words[0] == "type" || words[0] == "focus") && !(named is InputView) || words[0] == "check" && !(named is CheckBox))
-                {
-                    screen.WriteLine("nothing to " + words[0] + " is named " + typed[0]);
-                    return;
-                }
                 switch (words[0])
                 {
                     case "tap": Tap(rest); break;
-                    case "type": Focus((InputView)named); ((InputView)named).Text = typed.Length > 1 ? typed[1] : ""; break;
-                    case "focus": Focus((InputView)named); break;
-                    case "check": ((CheckBox)named).IsChecked = !((CheckBox)named).IsChecked; break;
+                    case "type": var entry = Find<InputView>(typed[0]); if (entry != null) { Focus(entry); entry.Text = typed.Length > 1 ? typed[1] : ""; } break;
+                    case "focus": var focus = Find<InputView>(rest); if (focus != null) { Focus(focus); } break;
+                    case "check": var box = Find<CheckBox>(rest); if (box != null) { box.IsChecked = !box.IsChecked; } break;
                     case "row": RowTapped(rest); break;
                     case "back": Application.Current.MainPage.SendBackButtonPressed(); break;
-                    case "tab": var tabs = (TabbedPage)((NavigationPage)Application.Current.MainPage).CurrentPage; tabs.CurrentPage = tabs.Children.First(c => c.Title == rest); break;
+                    case "tab": Tab(rest); break;
                     case "": break;
                     default: screen.WriteLine("unknown command: " + line); break;
                 }
@@ -301,6 +295,16 @@ namespace Phone
             return Visible(page).FirstOrDefault(element => NameOf(page, element) == name);
         }
 
+        T Find<T>(string name) where T : Element
+        {
+            var found = Named(name) as T;
+            if (found == null)
+            {
+                screen.WriteLine("no " + typeof(T).Name + " named " + name + " shows");
+            }
+            return found;
+        }
+
         void Tap(string text)
         {
             var page = CurrentPage;
@@ -333,6 +337,18 @@ namespace Phone
                 }
             }
             screen.WriteLine("nothing to tap shows " + text);
+        }
+
+        void Tab(string title)
+        {
+            var tabs = ((NavigationPage)Application.Current.MainPage).CurrentPage as TabbedPage;
+            var tab = tabs?.Children.FirstOrDefault(c => c.Title == title);
+            if (tab == null)
+            {
+                screen.WriteLine("no tab shows " + title);
+                return;
+            }
+            tabs.CurrentPage = tab;
         }
 
         void Focus(InputView element)
