@@ -100,6 +100,12 @@ namespace Phone
             }
         }
 
+        // The top of the navigation stack: its title view shows in the bar, and it may be the tabs.
+        static Page StackTop
+        {
+            get { return ((NavigationPage)Application.Current.MainPage).CurrentPage; }
+        }
+
         string Run(Action action)
         {
             var before = SynchronizationContext.Current;
@@ -180,11 +186,11 @@ namespace Phone
         {
             var page = CurrentPage;
             screen.WriteLine("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " (" + page.Title + ")") + " ==");
-            if ((Application.Current.MainPage as NavigationPage)?.CurrentPage is TabbedPage tabs)
+            if (StackTop is TabbedPage tabs)
             {
                 screen.WriteLine("tabs: " + string.Join(" | ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)));
             }
-            var titleView = NavigationPage.GetTitleView(((NavigationPage)Application.Current.MainPage).CurrentPage);
+            var titleView = NavigationPage.GetTitleView(StackTop);
             if (titleView != null)
             {
                 screen.WriteLine("title: " + string.Join("  ", Lines(page, titleView)));
@@ -209,10 +215,8 @@ namespace Phone
             {
                 case Label label:
                     return string.IsNullOrEmpty(label.Text) ? new string[0] : new[] { label.Text };
-                case Entry entry:
-                    return new[] { "[" + NameOf(page, entry) + ": " + entry.Text + "]" };
-                case SearchBar search:
-                    return new[] { "[" + NameOf(page, search) + ": " + search.Text + "]" };
+                case InputView input:
+                    return new[] { "[" + NameOf(page, input) + ": " + input.Text + "]" };
                 case CheckBox box:
                     return new[] { (box.IsChecked ? "[x] " : "[ ] ") + NameOf(page, box) };
                 case Button button:
@@ -314,7 +318,7 @@ namespace Phone
                 ((IMenuItemController)item).Activate();
                 return;
             }
-            var titleView = NavigationPage.GetTitleView(((NavigationPage)Application.Current.MainPage).CurrentPage);
+            var titleView = NavigationPage.GetTitleView(StackTop);
             foreach (var element in Visible(page).Concat(titleView == null ? new Element[0] : Visible(titleView)))
             {
                 if (element is Button button && button.Text == text)
@@ -341,7 +345,7 @@ namespace Phone
 
         void Tab(string title)
         {
-            var tabs = ((NavigationPage)Application.Current.MainPage).CurrentPage as TabbedPage;
+            var tabs = StackTop as TabbedPage;
             var tab = tabs?.Children.FirstOrDefault(c => c.Title == title);
             if (tab == null)
             {
