@@ -143,6 +143,7 @@ namespace MiviVio
             }
             else if (currentRecordcount < 50000)
             {
+                Main_View.IsEnabled = false;
                 Loading_activity.IsVisible = true;
 
                 // Two pages, start 0 and start 25000, each up to 25000 rows, kept together.
@@ -191,6 +192,7 @@ namespace MiviVio
         /// </summary>
         async Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
             if (CrossConnectivity.Current.IsConnected)
             {
                 
@@ -199,9 +201,8 @@ namespace MiviVio
                     var httpClient = new HttpClient(new HttpClientHandler());
                     var response = await httpClient.GetAsync(url);
 
-                    // ItemJson is only overwritten on success. After a failed or offline request,
-                    // the caller parses whatever the previous request left, or null on the first
-                    // call.
+                    // ItemJson is cleared before each request, so after a failed or offline request
+                    // the caller parses null and alerts.
                     ItemJson = await response.Content.ReadAsStringAsync();
 
                 }
@@ -258,9 +259,9 @@ namespace MiviVio
                         item.debatetitlesubject = itemList["debatetitlesubject"].ToString().Trim();
                         item.handle = itemList["handle"].ToString().Trim();
 
-                        // membername comes back as a JSON array; the opening "[\n", the newlines
-                        // and the quotes are stripped so the stored value is plain text.
-                        var StrTxt = itemList["membername"].ToString().Replace("[\n",string.Empty).Trim().Replace("\n",string.Empty);
+                        // membername comes back as a JSON array; the brackets, the newlines and
+                        // the quotes are stripped so the stored value is plain text.
+                        var StrTxt = itemList["membername"].ToString().Replace("[\n",string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n",string.Empty);
                         item.membername = StrTxt.Replace("\"", string.Empty); 
                         // When a row has no sessionnumber, the indexer returns null and ToString
                         // throws, so the catch stores a single space instead of aborting the whole

@@ -161,6 +161,7 @@ namespace MiviVio
         /// </summary>
         private async Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
             if (CrossConnectivity.Current.IsConnected)
             {
                 try
@@ -213,7 +214,7 @@ namespace MiviVio
                         // Flattens the member array text into one line without brackets or quotes;
                         // for example, ["A", "B"] becomes A, B once the newlines and quotes are
                         // removed.
-                        string members = item["membername"].ToString().Replace("[\n", string.Empty).Trim().Replace("\n", string.Empty);
+                        string members = item["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
                         searchResult.membername = members.Replace("\"", string.Empty);
                         searchResult.sessionnumber = item["sessionnumber"].ToString().Trim();
                         searchResult.resource_id = item["resource_id"].ToString().Trim();

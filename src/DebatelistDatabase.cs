@@ -22,10 +22,10 @@ namespace MiviVio
             conn.CreateTable<Debatelist>();
         }
 
-        public IEnumerable<Debatelist> Get_Debatelist(string Querryhere)
+        public IEnumerable<Debatelist> Get_Debatelist(string Querryhere, params object[] args)
         {
-            // ToList reads every matching row now, before returning.
-            return conn.Query<Debatelist>(Querryhere).ToList();
+            // ToList reads every matching row now, before returning. Each ? takes the next of args.
+            return conn.Query<Debatelist>(Querryhere, args).ToList();
         }
         public string Add_Debatelist(Debatelist rSMember)
         {

@@ -101,7 +101,7 @@ namespace MiviVio
             try
             {
                 AllCardsList.IsVisible = false;
-                Debatelist.IsVisible = false;
+                Debatelist.IsVisible = true;
                 ALLDebateWise.IsVisible = false;
                 UsingCards.Text = "List View";
             }

@@ -25,8 +25,8 @@ namespace MiviVio
             searchResultDatabase = new SearchResultDatabase();
 
             // The list query reformats debatedate into DD-MM-YYYY text under the same column name,
-            // so each row shows the converted date rather than the stored value. The ORDER BY then
-            // sees that alias, so rows sort by the day first and not by the full date.
+            // so each row shows the converted date rather than the stored value. The ORDER BY
+            // resolves to the stored yyyy-MM-dd column, so rows sort newest first.
             var ReturnData = searchResultDatabase.Get_SearchResult("select *,(strftime('%d',debatedate) ||'-'||strftime('%m',debatedate) ||'-'||strftime('%Y',debatedate))debatedate from SearchResult order by debatedate desc, CAST(sessionnumber as int) desc");
             DetailedList.ItemsSource = ReturnData;
             TotalCount = ReturnData.Count().ToString();
@@ -147,8 +147,8 @@ namespace MiviVio
                 var s = member.Substring(member.IndexOf(':') + 1);
                 await ServiceGetRequest(string.Format(App.DebatesAddress + "api/rest/debatelist/search?debatetype={0}&start={1}&size=5000", HttpUtility.UrlEncode(s.Trim()), From));
 
-                // ItemJson is set only when the request succeeds. After an error or while offline
-                // it keeps its earlier value, or stays null, and refreshdata works on that.
+                // ItemJson is null after an error or while offline, so refreshdata alerts and adds
+                // nothing.
                 await refreshdata(ItemJson);
                 Loading_activity.IsVisible = false;
                 try
@@ -156,6 +156,11 @@ namespace MiviVio
                     // TotalCount is refreshed from the table after the insert, so the label and
                     // the next page boundary reflect the newly added rows.
                     TotalCount = searchResultDatabase.Get_SearchResult("SELECT count(ID)ID from SearchResult").ToList().ElementAt(0).ID.ToString();
+                    // No rows arrived for this page, so it stays on the last page that holds rows.
+                    if (From >= int.Parse(TotalCount))
+                    {
+                        From -= 5000;
+                    }
                     No_Of_Rows.Text = TotalCount + " Searchable Records Found";
                     DetailedList.ItemsSource = searchResultDatabase.Get_SearchResult(string.Format("select *,(strftime('%d',debatedate) ||'-'||strftime('%m',debatedate) ||'-'||strftime('%Y',debatedate))debatedate from SearchResult  order by debatedate desc, CAST(sessionnumber as int) desc limit 5000 offset {0}", From));
                     ShowingRecords.Text = string.Format("Showing {0} To {1}", From + 1, From + 5000);
@@ -347,6 +352,7 @@ namespace MiviVio
         /// </summary>
         private async Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
             if (CrossConnectivity.Current.IsConnected)
             {
                 try
@@ -383,15 +389,15 @@ namespace MiviVio
 
                 foreach (var result in results)
                 {
-                    // The debate field is optional. If it is missing, the value from the previous
-                    // element stays on the reused object.
+                    // The debate field is optional. If it is missing, a single space is stored, so
+                    // the previous element's value does not stay on the reused object.
                     try
                     {
                         serchlist.debate = result["debate"].ToString().Trim();
                     }
                     catch
                     {
-
+                        serchlist.debate = " ";
                     }
 
                     serchlist.debatedate = result["debatedate"].ToString().Trim();
@@ -399,9 +405,8 @@ namespace MiviVio
                     serchlist.debatetitlesubject = result["debatetitlesubject"].ToString().Trim();
                     serchlist.handle = result["handle"].ToString().Trim();
                     // This turns the membername JSON array text into a plain comma-separated
-                    // string by removing the brackets' newlines and the quotes. The closing "]" is
-                    // removed later, in Handle_ItemTapped.
-                    var lsitmenber = result["membername"].ToString().Replace("[\n", string.Empty).Trim().Replace("\n", string.Empty);
+                    // string by removing the brackets with their newlines, the newlines and the quotes.
+                    var lsitmenber = result["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
                     serchlist.membername = lsitmenber.Replace("\"", string.Empty);
                     serchlist.sessionnumber = result["sessionnumber"].ToString().Trim();
                     serchlist.resource_id = result["resource_id"].ToString().Trim();

@@ -171,9 +171,9 @@ namespace MiviVio
         {
             DetailedList.IsVisible = true;
 
-            // Entry text is pasted into the LIKE pattern as it is, so a quote in the text ends the
-            // SQL literal. With null text, ToString throws.
-            var sessionDetails = debateTypeDatabase.Get_Debatelist("select CustomField1 from Debatelist where debate like '%" + SessionListEntry.Text.ToString() + "%' order by Debate");
+            // Entry text goes into the LIKE pattern as a parameter, so a quote in the text stays
+            // text. With null text, ToString throws.
+            var sessionDetails = debateTypeDatabase.Get_Debatelist("select CustomField1 from Debatelist where debate like '%' || ? || '%' order by Debate", SessionListEntry.Text.ToString());
             DetailedList.ItemsSource = sessionDetails;
 
 
@@ -196,7 +196,7 @@ namespace MiviVio
         {
             DetailedList.IsVisible = true;
 
-            var details = debateTypeDatabase.Get_Debatelist("select CustomField1 from Debatelist where debate like '%" + DebateListEntry.Text.ToString() + "%' order by Debate");
+            var details = debateTypeDatabase.Get_Debatelist("select CustomField1 from Debatelist where debate like '%' || ? || '%' order by Debate", DebateListEntry.Text.ToString());
             DetailedList.ItemsSource = details;
 
 
@@ -297,8 +297,7 @@ namespace MiviVio
                         // With every filter empty the URL ends in a bare ?.
                         string baseAddress = App.ArchiveAddress + "api/rest/searchresult/?" + sessionurl + typeurl + dateurl;
                         baseAddress = baseAddress.Replace("?&", "?");
-                        // If the request fails, ItemJson keeps the body of the previous call.
-                        // refreshdata then parses that old JSON as search results.
+                        // If the request fails, ItemJson is null and refreshdata stores no results.
                         await ServiceGetRequest(baseAddress);
                         await refreshdata(ItemJson, "Search");
                         Loading_activity.IsVisible = false;
@@ -342,6 +341,7 @@ namespace MiviVio
         //Function to Fecth Webservice Data
         private async Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
 
             if (CrossConnectivity.Current.IsConnected)
             {
@@ -458,7 +458,7 @@ namespace MiviVio
                         // The membername field may be a JSON array. Its string form is flattened
                         // by taking out brackets-with-newline, newlines and quotes, so ["A","B"]
                         // becomes A,B with the inner spaces kept.
-                        var dbname = token["membername"].ToString().Replace("[\n", string.Empty).Trim().Replace("\n", string.Empty);
+                        var dbname = token["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
 
                         DebateListModel.membername = dbname.Replace("\"", string.Empty);
                         // A missing key gives null, so ToString throws here. The catch stores a

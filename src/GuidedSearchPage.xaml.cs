@@ -64,9 +64,8 @@ namespace MiviVio
             //Session Entry
             SessionEntry.Focused += (sender, e) =>
             {
-                // The URL part is cleared on focus and set again only by the TextChanged handler,
-                // so text that is focused but unchanged is not sent.
-                sessionurl = "";
+                // The URL part is set only by the TextChanged handler, so text that is focused
+                // again but unchanged is still sent.
                 lastselected = "Session";
                 if (string.IsNullOrEmpty(SessionEntry.Text))
                 {
@@ -89,7 +88,6 @@ namespace MiviVio
             //Type Entry
             TypeEntry.Focused += (sender, e) =>
             {
-                typeurl = "";
                 DetailedList.IsVisible = true;
                 lastselected = "Type";
               
@@ -102,7 +100,6 @@ namespace MiviVio
             //Name Entry
             NameEntry.Focused += (sender, e) =>
             {
-                nameurl = "";
                 DetailedList.IsVisible = true;
                 lastselected = "Name";
               
@@ -113,7 +110,6 @@ namespace MiviVio
             //Title Entry
             TitleEntry.Focused += (sender, e) =>
             {
-                subjecturl = "";
                 DetailedList.IsVisible = true;
                 lastselected = "Title";
          
@@ -201,8 +197,7 @@ namespace MiviVio
            
             if (!string.IsNullOrEmpty(TypeEntry.Text))
             {
-                // Only the debate type is URL-encoded. Member name and subject go into the URL as
-                // typed.
+                // Each filter value is URL-encoded, so characters such as &, # or + stay in the value.
                 typeurl = "&debatetype=" + System.Web.HttpUtility.UrlEncode(TypeEntry.Text);
             }
             else
@@ -223,9 +218,7 @@ namespace MiviVio
 
             if (!string.IsNullOrEmpty(NameEntry.Text))
             {
-                // This part is not URL-encoded. Characters such as &, # or + in a name would
-                // change the query string.
-                nameurl = "&membername=" + NameEntry.Text;
+                nameurl = "&membername=" + System.Web.HttpUtility.UrlEncode(NameEntry.Text);
             }
             else
             {
@@ -248,7 +241,7 @@ namespace MiviVio
             //Prepare Data......................................................
             if (!string.IsNullOrEmpty(TitleEntry.Text))
             {
-                subjecturl = "&titlesubject=" + TitleEntry.Text;
+                subjecturl = "&titlesubject=" + System.Web.HttpUtility.UrlEncode(TitleEntry.Text);
             }
             else
             {
@@ -448,6 +441,7 @@ namespace MiviVio
         //Function to Fecth Webservice Data
         private async Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
 
             if (CrossConnectivity.Current.IsConnected)
             {
@@ -475,7 +469,7 @@ namespace MiviVio
             }
 
             // The return value carries no result; callers read ItemJson instead. After a failure,
-            // ItemJson still holds the previous body.
+            // ItemJson is null.
             return "ok";
         }
 
@@ -551,7 +545,7 @@ namespace MiviVio
                         DebateListModel.handle = token["handle"].ToString().Trim();
                         // Array-valued member names are flattened into one comma-joined line, e.g.
                         // ["A","B"] becomes A,B after the quotes and newlines are removed.
-                        var dbname = token["membername"].ToString().Replace("[\n", string.Empty).Trim().Replace("\n", string.Empty);
+                        var dbname = token["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
 
                         DebateListModel.membername = dbname.Replace("\"", string.Empty);
                         // A missing key gives null and ToString throws. The single-space fallback

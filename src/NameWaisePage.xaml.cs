@@ -200,7 +200,7 @@ namespace MiviVio
                 {
                     Main_View.IsEnabled = false;
                     Loading_activity.IsVisible = true;
-                    await ServiceGetRequest(App.DebatesAddress + "api/rest/memberlist/search?membername="+member.membername+"&start=0&size=25000");
+                    await ServiceGetRequest(App.DebatesAddress + "api/rest/memberlist/search?membername="+System.Web.HttpUtility.UrlEncode(member.membername)+"&start=0&size=25000");
                     await this.refreshdata(ItemJson, "memberwisedata");
                     Loading_activity.IsVisible = false;
                     Main_View.IsEnabled = true;
@@ -215,7 +215,7 @@ namespace MiviVio
                     for (int i = 0; i <= 1; i++)
                     {
                         int start = i * 25000;
-                        await ServiceGetRequest(App.DebatesAddress + $"api/rest/memberlist/search?membername={member.membername}&start={start}&size=25000");
+                        await ServiceGetRequest(App.DebatesAddress + $"api/rest/memberlist/search?membername={System.Web.HttpUtility.UrlEncode(member.membername)}&start={start}&size=25000");
                         await refreshdata(ItemJson, "memberwisedata");
                     }
                     Loading_activity.IsVisible = false;
@@ -241,6 +241,7 @@ namespace MiviVio
 
         async Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
             if (CrossConnectivity.Current.IsConnected)
             {
                 try
@@ -263,7 +264,7 @@ namespace MiviVio
                 await DisplayAlert("Council Debate", "It seems that you are offline. Please check your internet connection", "OK");
             }
             // The return value is always "ok"; callers read the response from ItemJson, which
-            // keeps its previous value when the request fails.
+            // is null when the request fails.
             return "ok";
         }
 
@@ -302,9 +303,9 @@ namespace MiviVio
                         searchResult.debatetitlesubject = token["debatetitlesubject"].ToString().Trim();
                         searchResult.handle = token["handle"].ToString().Trim();
                         // The member field can come back as a JSON array rendered to text, so
-                        // brackets' leading "[\n", newlines and quotes are removed to leave plain
+                        // brackets with their newlines, newlines and quotes are removed to leave plain
                         // names.
-                        string member = token["membername"].ToString().Replace("[\n", string.Empty).Trim().Replace("\n",string.Empty);
+                        string member = token["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n",string.Empty);
                         searchResult.membername = member.Replace("\"",string.Empty);
                         // Tokens lacking sessionnumber or resource_id make the indexer return null
                         // and ToString throw; the field then falls back to a single space.

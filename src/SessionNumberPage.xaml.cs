@@ -41,9 +41,8 @@ namespace MiviVio
                         Main_View.IsEnabled = false;
                         Loading_activity.IsVisible = true;
                         await ServiceGetRequest(App.DebatesAddress + "api/rest/sessionlist/");
-                        // ItemJson holds whatever the last successful request returned, so if this
-                        // request fails, refreshdata parses the previous body or null, and its
-                        // catch shows the retry alert.
+                        // ItemJson is null if this request fails, so refreshdata's catch shows the
+                        // retry alert.
                         await refreshdata(ItemJson, "sessionnumber");
                         listdata = debateSessionDatabase.Get_DebateSession("select *,'('||totalcount||')'totalcount from DebateSession where sessionnumber != '' AND sessionnumber NOTNULL order by cast(sessionnumber as int) desc");
                         DetailedList.ItemsSource = listdata;
@@ -132,6 +131,7 @@ namespace MiviVio
                 }
                 else if (Count < 50000)
                 {
+                    Main_View.IsEnabled = false;
                     Loading_activity.IsVisible = true;
                     for (int Loopcount = 0; Loopcount <= 1; Loopcount++)
                     {
@@ -173,6 +173,7 @@ namespace MiviVio
 
         async System.Threading.Tasks.Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
             if (CrossConnectivity.Current.IsConnected)
             {
                 try
@@ -230,9 +231,9 @@ namespace MiviVio
                         records.debatetitle = (item["debatetitle"]).ToString().Trim();
                         records.debatetitlesubject = (item["debatetitlesubject"]).ToString().Trim();
                         records.handle = (item["handle"]).ToString().Trim();
-                        // membername can arrive as a JSON array, so its bracket, newlines and
+                        // membername can arrive as a JSON array, so its brackets, newlines and
                         // quotes are stripped to leave plain text.
-                        string membername = (item["membername"]).ToString().Replace("[\n", string.Empty).Trim().Replace("\n", string.Empty);
+                        string membername = (item["membername"]).ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
                         records.membername = membername.Replace("\"", string.Empty);
                         records.sessionnumber = (item["sessionnumber"]).ToString().Trim();
                         records.resource_id = (item["resource_id"]).ToString().Trim();

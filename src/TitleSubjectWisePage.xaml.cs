@@ -42,7 +42,7 @@ namespace MiviVio
                         Loading_activity.IsVisible = true;
                         await ServiceGetRequest(App.DebatesAddress + "rest/titlesubjectlist/");
                         // ItemJson is a field set by ServiceGetRequest; if that request failed it
-                        // still holds the previous response, or null on first use.
+                        // is null.
                         await refreshdata(ItemJson, "TitleSubjectList");
                         listdata = titleSubjectDatabase.Get_TitleSubject("select *,'('||totalCount||')'totalCount from titlesubject where debatetitlesubject != '' AND debatetitlesubject NOTNULL");
                         DetailedList.ItemsSource = listdata;
@@ -211,7 +211,7 @@ namespace MiviVio
                 {
                     Main_View.IsEnabled = false;
                     Loading_activity.IsVisible = true;
-                    await ServiceGetRequest(App.DebatesAddress + "rest/titlesubjectlist/search?titlesubject=" + item.debatetitlesubject + "&start=0&size=25000");
+                    await ServiceGetRequest(App.DebatesAddress + "rest/titlesubjectlist/search?titlesubject=" + System.Web.HttpUtility.UrlEncode(item.debatetitlesubject) + "&start=0&size=25000");
                     await refreshdata(ItemJson, "debatetitlesubjectResult");
                     Loading_activity.IsVisible = false;
                     Main_View.IsEnabled = true;
@@ -226,7 +226,7 @@ namespace MiviVio
                     for (int i = 0; i <= 1; i++)
                     {
                         var start = i * 25000;
-                        await ServiceGetRequest(string.Format(App.DebatesAddress + "rest/titlesubjectlist/search?titlesubject={0}&start={1}&size=25000", item.debatetitlesubject, start));
+                        await ServiceGetRequest(string.Format(App.DebatesAddress + "rest/titlesubjectlist/search?titlesubject={0}&start={1}&size=25000", System.Web.HttpUtility.UrlEncode(item.debatetitlesubject), start));
                         await refreshdata(ItemJson, "debatetitlesubjectResult");
                     }
                     Loading_activity.IsVisible = false;
@@ -250,10 +250,11 @@ namespace MiviVio
         }
         /// <summary>
         /// Stores the response body in ItemJson rather than returning it; the returned string is
-        /// always "ok". Failures show an alert and leave ItemJson unchanged.
+        /// always "ok". Failures show an alert and leave ItemJson null.
         /// </summary>
         private async Task<string> ServiceGetRequest(string url)
         {
+            ItemJson = null;
             if (CrossConnectivity.Current.IsConnected)
             {
                 try
@@ -309,9 +310,9 @@ namespace MiviVio
                         searchResult.debatetitlesubject = item["debatetitlesubject"].ToString().Trim();
                         searchResult.handle = item["handle"].ToString().Trim();
 
-                        // The member name arrives as a JSON array; newlines and the opening
-                        // bracket and quotes are stripped to flatten it into one string.
-                        string raw = item["membername"].ToString().Replace("[\n", string.Empty).Trim().Replace("\n", string.Empty);
+                        // The member name arrives as a JSON array; newlines, the brackets and
+                        // quotes are stripped to flatten it into one string.
+                        string raw = item["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
                         string json = raw.Replace("\"", string.Empty);
 
                         searchResult.membername = json;

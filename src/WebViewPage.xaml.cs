@@ -69,6 +69,11 @@ namespace MiviVio
             WebClient wc = new WebClient();
             wc.DownloadDataCompleted += (s, e) =>
             {
+                if (e.Error != null)
+                {
+                    DisplayAlert("SelroBex", e.Error.Message, "OK");
+                    return;
+                }
                 var bytes = e.Result; // get the downloaded data
                 string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 string localFilename = "MyPDF.pdf";

@@ -69,7 +69,7 @@ namespace MiviVio.Droid {
 		public partial class Style {
 			
 			// aapt resource value: 0x7f060000
-			public static int @MyTheme_Splash = 2130968576;
+			public static int @MyTheme_Splash = 2131099648;
 			
 			static Style() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

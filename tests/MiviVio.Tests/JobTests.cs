@@ -49,6 +49,10 @@ namespace MiviVio.Tests
                 session.Do("row 1");
                 Assert.Contains("Subject : Water Supply", session.Screen);
                 Assert.Contains("5 Searchable Records Found", session.Screen);
+                session.Do("back");
+                session.Do("type searchbar roads");
+                session.Do("row 1");
+                Assert.Contains("4 Searchable Records Found", session.Screen);
             }
         }
 
@@ -114,6 +118,14 @@ namespace MiviVio.Tests
                 session.Do("tap 🔍 Search");
                 Assert.Contains("Search Results For Member Name : Joseph O'Neil And Subject: Water Supply", session.Screen);
                 Assert.Contains("3 Searchable Records Found", session.Screen);
+                session.Do("back");
+                session.Do("type NameEntry Tom Baker");
+                session.Do("type TitleEntry Roads & Bridges");
+                session.Do("type SessionEntry 9");
+                session.Do("focus NameEntry");
+                session.Do("focus SessionEntry");
+                session.Do("tap 🔍 Search");
+                Assert.Contains("1 Searchable Records Found", session.Screen);
             }
         }
 
@@ -128,9 +140,9 @@ namespace MiviVio.Tests
                 Assert.Equal(7, session.Rows("Debatelist").Length);
                 session.Do("tap Cards");
                 Assert.Contains("List View", session.Screen);
-                Assert.DoesNotContain("Debatelist:", session.Screen);
+                Assert.Equal(7, session.Rows("Debatelist").Length);
                 session.Do("tap Detailed");
-                Assert.Equal("1. Motion of thanks on the budget | Budget | 2022-03-16 | Ann Carter,  Lucy Grant]", session.Rows("AllCardsList")[0]);
+                Assert.Equal("1. Motion of thanks on the budget | Budget | 2022-03-16 | Ann Carter,  Lucy Grant", session.Rows("AllCardsList")[0]);
                 session.Do("tap Table");
                 Assert.Contains("Table View", session.Screen);
                 Assert.Equal(7, session.Rows("ALLDebateWise").Length);
@@ -210,7 +222,10 @@ namespace MiviVio.Tests
                 session.Do("focus SortByEntry");
                 session.Do("row 2");
                 Assert.Contains("[SortByEntry: debatedate]", session.Screen);
-                session.Do("focus DebateListEntry");
+                Assert.Contains("DetailedList: 0 rows", session.Do("type SessionListEntry Members'"));
+                session.Do("type SessionListEntry");
+                Assert.Contains("DetailedList: 0 rows", session.Do("type DebateListEntry Members'"));
+                session.Do("type DebateListEntry");
                 Assert.Equal("3. Motion", session.Rows("DetailedList")[2]);
                 session.Do("row 3");
                 session.Do("tap 🔍 Search");

@@ -75,6 +75,14 @@ namespace MiviVio.Tests
                 session.Do("tap Right_ico");
                 Assert.Contains("Showing 5001 To 10000", session.Screen);
                 Assert.Contains("10000 Searchable Records Found", session.Screen);
+
+                App.DebatesAddress = "http://127.0.0.1:1/";
+                session.Do("tap Right_ico");
+                Assert.Contains("10000 Searchable Records Found", session.Screen);
+                App.DebatesAddress = session.Address;
+                session.Do("tap Right_ico");
+                Assert.Contains("15000 Searchable Records Found", session.Screen);
+                Assert.EndsWith("| Debate 40000", session.Rows("DetailedList")[0]);
             }
         }
 
@@ -140,6 +148,36 @@ namespace MiviVio.Tests
                 App.DebatesAddress = session.Address + "nowhere/";
                 Assert.Contains(unable, session.Do("tap Debate Subject"));
                 Assert.Contains("== TitleSubjectWisePage ==", session.Screen);
+            }
+        }
+
+        [Fact]
+        public void AFailedSearchShowsNoEarlierResults()
+        {
+            using (var session = new PhoneSession())
+            {
+                foreach (var page in new[] { "Member Name", "Debate Subject", "Debate Date", "Session Number", "Debate Type" })
+                {
+                    session.Do("tap " + page);
+                    session.Do("row 1");
+                    session.Do("back");
+                    App.DebatesAddress = "http://127.0.0.1:1/";
+                    Assert.Contains("0 Searchable Records Found", session.Do("row 2"));
+                    App.DebatesAddress = session.Address;
+                    session.Do("tap Home");
+                }
+                foreach (var (page, entry, first, second) in new[] { ("Guided Search", "NameEntry", "Ann Carter", "Tom Baker"), ("Sort Debates", "DebateListEntry", "Motion", "Bill") })
+                {
+                    session.Do("tap " + page);
+                    session.Do("type " + entry + " " + first);
+                    session.Do("tap 🔍 Search");
+                    session.Do("back");
+                    App.ArchiveAddress = "http://127.0.0.1:1/";
+                    session.Do("type " + entry + " " + second);
+                    Assert.Contains("0 Searchable Records Found", session.Do("tap 🔍 Search"));
+                    App.ArchiveAddress = session.Address;
+                    session.Do("tap Home");
+                }
             }
         }
     }
