@@ -238,10 +238,10 @@ namespace MiviVio
                     // One DebateDate instance is reused for every row, so each Add_DebateDate call
                     // receives the same object with its fields overwritten.
                     DebateDate item = new DebateDate();
-                    foreach (JToken itemList in ItemsDetails)
+                    foreach (JToken token in ItemsDetails)
                     {
-                        item.debatedate = itemList["debatedate"].ToString().Trim();
-                        item.totalcount = itemList["totalcount"].ToString().Trim();                       
+                        item.debatedate = token["debatedate"].ToString().Trim();
+                        item.totalcount = token["totalcount"].ToString().Trim();                       
                         debateDateDatabase.Add_DebateDate(item);
 
                     }
@@ -251,23 +251,23 @@ namespace MiviVio
                     // One SearchResult instance is reused for every row, so each Add_SearchResult
                     // call receives the same object with its fields overwritten.
                     SearchResult item = new SearchResult();
-                    foreach (JToken itemList in ItemsDetails)
+                    foreach (JToken token in ItemsDetails)
                     {
-                        item.debate = itemList["debate"].ToString().Trim();
-                        item.debatedate = itemList["debatedate"].ToString().Trim();
-                        item.debatetitle = itemList["debatetitle"].ToString().Trim();
-                        item.debatetitlesubject = itemList["debatetitlesubject"].ToString().Trim();
-                        item.handle = itemList["handle"].ToString().Trim();
+                        item.debate = token["debate"].ToString().Trim();
+                        item.debatedate = token["debatedate"].ToString().Trim();
+                        item.debatetitle = token["debatetitle"].ToString().Trim();
+                        item.debatetitlesubject = token["debatetitlesubject"].ToString().Trim();
+                        item.handle = token["handle"].ToString().Trim();
 
                         // membername comes back as a JSON array; the brackets, the newlines and
                         // the quotes are stripped so the stored value is plain text.
-                        var StrTxt = itemList["membername"].ToString().Replace("[\n",string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n",string.Empty);
-                        item.membername = StrTxt.Replace("\"", string.Empty); 
+                        var members = token["membername"].ToString().Replace("[\n",string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n",string.Empty);
+                        item.membername = members.Replace("\"", string.Empty); 
                         // When a row has no sessionnumber, the indexer returns null and ToString
                         // throws, so the catch stores a single space instead of aborting the whole
                         // import.
-                        try { item.sessionnumber = itemList["sessionnumber"].ToString().Trim(); } catch { item.sessionnumber = " "; }
-                        try { item.resource_id = itemList["resource_id"].ToString().Trim(); } catch { item.resource_id = " "; }
+                        try { item.sessionnumber = token["sessionnumber"].ToString().Trim(); } catch { item.sessionnumber = " "; }
+                        try { item.resource_id = token["resource_id"].ToString().Trim(); } catch { item.resource_id = " "; }
                         searchResultDatabase.Add_SearchResult(item);
 
                     }

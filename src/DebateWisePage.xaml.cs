@@ -186,14 +186,14 @@ namespace MiviVio
             {
                 // A null or non-array body throws here, so the stored table is not cleared when
                 // the download failed.
-                JArray JOB = JArray.Parse(data);
+                JArray jArray = JArray.Parse(data);
                 if (methodname == "DebateList")
                 {
                     debatelistDatabase.Delete_Debatelist();
                     // One instance is reused for every row; this relies on Add_Debatelist storing
                     // the values at the time of the call.
                     Debatelist debatelist = new Debatelist();
-                    foreach (var item in JOB)
+                    foreach (var item in jArray)
                     {
                         debatelist.debate = item["debate"].ToString().Trim();
                         debatelist.CustomField1 = debatelist.debate;
@@ -204,7 +204,7 @@ namespace MiviVio
                 {
                     searchResultDatabase.Delete_SearchResult();
                     SearchResult searchResult = new SearchResult();
-                    foreach (var item in JOB)
+                    foreach (var item in jArray)
                     {
                         searchResult.debate = item["debate"].ToString().Trim();
                         searchResult.debatedate = item["debatedate"].ToString().Trim();

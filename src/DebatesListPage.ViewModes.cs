@@ -133,9 +133,9 @@ namespace MiviVio
             {
                 // This handler behaves the same as Speech_Tapped and Cards_Tapped: it reads the
                 // tapped layout's SearchResult and opens its speech.
-                var tection =sender as StackLayout;
+                var cs =sender as StackLayout;
 
-                SearchResult obj = tection.BindingContext as SearchResult;
+                SearchResult obj = cs.BindingContext as SearchResult;
 
                 Navigation.PushAsync(new SpeechViewPage(obj.debatetitle, obj.resource_id));
             }

@@ -406,8 +406,8 @@ namespace MiviVio
                     serchlist.handle = result["handle"].ToString().Trim();
                     // This turns the membername JSON array text into a plain comma-separated
                     // string by removing the brackets with their newlines, the newlines and the quotes.
-                    var lsitmenber = result["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
-                    serchlist.membername = lsitmenber.Replace("\"", string.Empty);
+                    var members = result["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
+                    serchlist.membername = members.Replace("\"", string.Empty);
                     serchlist.sessionnumber = result["sessionnumber"].ToString().Trim();
                     serchlist.resource_id = result["resource_id"].ToString().Trim();
 

@@ -224,8 +224,8 @@ namespace MiviVio
                     {
                         // A tapped item that is not the expected model makes the as-cast null, and
                         // the next line then throws inside an event handler.
-                        Debatelist speach = e.Item as Debatelist;
-                        SessionListEntry.Text = speach.CustomField1;
+                        Debatelist session = e.Item as Debatelist;
+                        SessionListEntry.Text = session.CustomField1;
                         DetailedList.IsVisible = false;
                         break;
                     }
@@ -458,9 +458,9 @@ namespace MiviVio
                         // The membername field may be a JSON array. Its string form is flattened
                         // by taking out brackets-with-newline, newlines and quotes, so ["A","B"]
                         // becomes A,B with the inner spaces kept.
-                        var dbname = token["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
+                        var members = token["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
 
-                        DebateListModel.membername = dbname.Replace("\"", string.Empty);
+                        DebateListModel.membername = members.Replace("\"", string.Empty);
                         // A missing key gives null, so ToString throws here. The catch stores a
                         // single space, which keeps the column non-empty.
                         try

@@ -545,9 +545,9 @@ namespace MiviVio
                         DebateListModel.handle = token["handle"].ToString().Trim();
                         // Array-valued member names are flattened into one comma-joined line, e.g.
                         // ["A","B"] becomes A,B after the quotes and newlines are removed.
-                        var dbname = token["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
+                        var members = token["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
 
-                        DebateListModel.membername = dbname.Replace("\"", string.Empty);
+                        DebateListModel.membername = members.Replace("\"", string.Empty);
                         // A missing key gives null and ToString throws. The single-space fallback
                         // keeps the row instead of dropping it.
                         try

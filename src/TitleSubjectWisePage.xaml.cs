@@ -281,7 +281,7 @@ namespace MiviVio
         {
             try
             {
-                var permissionJsonList = JArray.Parse(data);
+                var jArray = JArray.Parse(data);
 
                 if (methodname == "TitleSubjectList")
                 {
@@ -291,7 +291,7 @@ namespace MiviVio
                     // One object is reused for every row; each Add_TitleSubject call receives it
                     // after its fields are overwritten.
                     TitleSubject titleSubject = new TitleSubject();
-                    foreach (var item in permissionJsonList)
+                    foreach (var item in jArray)
                     {
                         titleSubject.debatetitlesubject = item["debatetitlesubject"].ToString().Trim();
                         titleSubject.totalCount = item["totalCount"].ToString().Trim();
@@ -301,7 +301,7 @@ namespace MiviVio
                 else if (methodname == "debatetitlesubjectResult")
                 {
                     SearchResult searchResult = new SearchResult();
-                    foreach (var item in permissionJsonList)
+                    foreach (var item in jArray)
                     {
                         searchResult.debate = item["debate"].ToString().Trim();
                         searchResult.debatedate = item["debatedate"].ToString().Trim();
@@ -313,9 +313,9 @@ namespace MiviVio
                         // The member name arrives as a JSON array; newlines, the brackets and
                         // quotes are stripped to flatten it into one string.
                         string raw = item["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
-                        string json = raw.Replace("\"", string.Empty);
+                        string members = raw.Replace("\"", string.Empty);
 
-                        searchResult.membername = json;
+                        searchResult.membername = members;
                         // A missing key makes the indexer return null and ToString throw, so
                         // absent fields fall back to a single space.
                         try
