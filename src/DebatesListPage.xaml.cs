@@ -414,7 +414,7 @@ namespace MiviVio
                     searchResultDatabase.Add_SearchResult(serchlist);
                 }
             }
-            catch (Exception contentParseException)
+            catch (Exception)
             {
                 await DisplayAlert(":", "We are Unable to Get Latest Data From Web Server. Please Try Again..", "OK");
             }

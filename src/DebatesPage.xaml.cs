@@ -34,7 +34,7 @@ namespace MiviVio
         private string sessionurl;
         private string typeurl;
         private string dateurl;
-        private string ItemJson, ItemJson2, ItemJson3;
+        private string ItemJson;
         private string lastselecteditem;
         public DebatesPage()
         {
@@ -292,7 +292,7 @@ namespace MiviVio
                         Loading_activity.IsVisible = true;
                         // Result rows are cleared before the request, and refreshdata clears them
                         // again before inserting.
-                        var opera = dataListDatabase.Delete_SearchResult();
+                        dataListDatabase.Delete_SearchResult();
                         // Each part starts with &, and only the first one after ? is replaced.
                         // With every filter empty the URL ends in a bare ?.
                         string baseAddress = App.ArchiveAddress + "api/rest/searchresult/?" + sessionurl + typeurl + dateurl;

@@ -250,12 +250,12 @@ namespace MiviVio
                     HttpClient client = new HttpClient(handler);
                     ItemJson = await client.GetStringAsync(url);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
                     // The overlay is hidden here, but the caller goes on parsing and re-enables
                     // the view afterwards.
                     Loading_activity.IsVisible = false;
-                    await DisplayAlert("Council Debate", ex2.Message, "OK");
+                    await DisplayAlert("Council Debate", ex.Message, "OK");
                 }
             }
             else
@@ -329,7 +329,7 @@ namespace MiviVio
                     }
                 }
             }
-            catch (Exception x)
+            catch (Exception)
             {
                 Loading_activity.IsVisible = false;
                 await DisplayAlert(":", "We are Unable to Get Latest Data From Web Server. Please Try Again..", "OK");

@@ -56,8 +56,7 @@ namespace MiviVio
         {
             // After Insert, ID holds the value SQLite generated, so leave ID at 0 on new items.
             conn.Insert(rSMember);
-            string ret = "";
-            return ret;
+            return "";
         }
 
         /// <summary>
@@ -67,8 +66,7 @@ namespace MiviVio
         {
             // This delete runs through Query, so it returns no rows but still empties the table.
             conn.Query<SearchResult>("delete from SearchResult");
-            string ret = "";
-            return ret;
+            return "";
         }
         /// <summary>
         /// Run a custom query
@@ -76,8 +74,7 @@ namespace MiviVio
         public string CustomQuerry(string customQuerry)
         {
             conn.Query<SearchResult>(customQuerry);
-            string ret = "";
-            return ret;
+            return "";
         }
     }
 }

@@ -214,8 +214,8 @@ namespace MiviVio
                         // Parsing to int and back drops leading zeros and whitespace, so "007" is
                         // stored as "7"; the numeric ORDER BY and the PadLeft(3) in the tap
                         // handler rely on this form.
-                        records.sessionnumber = Int32.Parse((item["sessionnumber"]).ToString().Trim()).ToString();
-                        records.totalcount = ((item["totalcount"]).ToString()).Trim();
+                        records.sessionnumber = Int32.Parse(item["sessionnumber"].ToString().Trim()).ToString();
+                        records.totalcount = item["totalcount"].ToString().Trim();
                         debateSessionDatabase.Add_DebateSession(records);
                     }
                 }
@@ -226,22 +226,22 @@ namespace MiviVio
                     SearchResult records = new SearchResult();
                     foreach (var item in jsonvalue)
                     {
-                        records.debate = (item["debate"]).ToString().Trim();
-                        records.debatedate = (item["debatedate"]).ToString().Trim();
-                        records.debatetitle = (item["debatetitle"]).ToString().Trim();
-                        records.debatetitlesubject = (item["debatetitlesubject"]).ToString().Trim();
-                        records.handle = (item["handle"]).ToString().Trim();
+                        records.debate = item["debate"].ToString().Trim();
+                        records.debatedate = item["debatedate"].ToString().Trim();
+                        records.debatetitle = item["debatetitle"].ToString().Trim();
+                        records.debatetitlesubject = item["debatetitlesubject"].ToString().Trim();
+                        records.handle = item["handle"].ToString().Trim();
                         // membername can arrive as a JSON array, so its brackets, newlines and
                         // quotes are stripped to leave plain text.
-                        string membername = (item["membername"]).ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
+                        string membername = item["membername"].ToString().Replace("[\n", string.Empty).Replace("\n]", string.Empty).Trim().Replace("\n", string.Empty);
                         records.membername = membername.Replace("\"", string.Empty);
-                        records.sessionnumber = (item["sessionnumber"]).ToString().Trim();
-                        records.resource_id = (item["resource_id"]).ToString().Trim();
+                        records.sessionnumber = item["sessionnumber"].ToString().Trim();
+                        records.resource_id = item["resource_id"].ToString().Trim();
                         searchResultDatabase.Add_SearchResult(records);
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Loading_activity.IsVisible = false;
                 await DisplayAlert(":", "We are Unable to Get Latest Data From Web Server. Please Try Again..", "OK");
