@@ -20,8 +20,8 @@ namespace MiviVio
         /// </summary>
         SearchResultDatabase searchResultDatabase;
         /// <summary>
-        /// Raw body of the most recent GET; stays as it was when a request fails, so later parsing
-        /// works on the previous response.
+        /// Raw body of the most recent GET; null when the request fails, so refreshdata alerts and
+        /// stores nothing.
         /// </summary>
         string ItemJson;
         /// <summary>
