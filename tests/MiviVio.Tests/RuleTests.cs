@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MiviVio.Tests
 {
-    /// <summary>The rules and error paths the search jobs rest on.</summary>
+    /// <summary>The rules and error paths the searches rest on.</summary>
     public class RuleTests
     {
         // 30000 Discussions of Big Member on 2018-06-01, and 20000 Questions a day apart, older each, of Bigger Member,

@@ -3,8 +3,8 @@ using Xunit;
 
 namespace MiviVio.Tests
 {
-    /// <summary>One test a job, driven through the phone as a user would, on the shipped debates.json.</summary>
-    public class JobTests
+    /// <summary>Each feature of the app, driven through the phone as a user would, on the shipped debates.json.</summary>
+    public class FeatureTests
     {
         [Fact]
         public void StartShowsTheTabsAndOffersANewerStoreVersion()
